@@ -2,6 +2,7 @@ using System.Text;
 using Torritix.Client.Framework.Helper;
 using Torritix.Remediation.DBKeyManagement.Cryptography;
 using Torritix.Remediation.DBKeyManagement.DataModels;
+using Torritix.Remediation.DBKeyManagement.DataModels.Exceptions;
 using Torritix.Remediation.DBKeyManagement.Interfaces;
 using Torritix.Remediation.DBKeyManagement.KeyManagement;
 using Torritix.Remediation.DBKeyManagement.KeyManagement.KeyProtection;
@@ -46,6 +47,42 @@ namespace Torritix.Remediation.DBKeyManagement.Tests
                 Assert.Equal(32, createdBytes.Data.Length);
                 Assert.Equal(createdBytes.Data, loadedBytes.Data);
                 Assert.Equal("key1", loaded.KeyId);
+            }
+        }
+
+        [Fact]
+        public void CreateKeyRejectsUnknownContextAndStoredId()
+        {
+            using (SecurityContext none = Context(SecurityContextType.None, "entropy"))
+            using (SecurityContext context = Context(SecurityContextType.Device, "entropy"))
+            {
+                Assert.Throws<KeyCreationException>(() => Manager.CreateKey(none, "key1"));
+                Manager.CreateKey(context, "key1").Dispose();
+                Assert.Throws<KeySaveException>(() => Manager.CreateKey(context, "key1"));
+            }
+        }
+
+        [Fact]
+        public void LoadKeyRejectsOtherEntropyAndUnknownId()
+        {
+            using (SecurityContext context = Context(SecurityContextType.Device, "entropy"))
+            using (SecurityContext other = Context(SecurityContextType.Device, "other entropy"))
+            {
+                Manager.CreateKey(context, "key1").Dispose();
+                Assert.Throws<KeyLoadException>(() => Manager.LoadKey("key1", other));
+                Assert.Throws<DataModels.Exceptions.KeyNotFoundException>(() => Manager.LoadKey("key2", context));
+            }
+        }
+
+        [Fact]
+        public void DeletedKeyNoLongerExists()
+        {
+            using (SecurityContext context = Context(SecurityContextType.Device, "entropy"))
+            {
+                Manager.CreateKey(context, "key1").Dispose();
+                Assert.True(Manager.KeyExists("key1"));
+                Manager.DeleteKey("key1");
+                Assert.False(Manager.KeyExists("key1"));
             }
         }
     }
