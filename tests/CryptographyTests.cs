@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
 using Torritix.Client.Framework.Helper;
@@ -35,7 +37,7 @@ namespace Torritix.Remediation.DBKeyManagement.Tests
         }
 
         [Fact]
-        public void ProtectedByteArrayGivesBackItsBytesAndComparesEntropy()
+        public void ProtectedByteArrayGivesBackItsBytesComparesEntropyAndKeepsNoPlaintext()
         {
             using (var protectedBytes = new ProtectedByteArray((byte[])KeyBytes.Clone(), new byte[] { 1 }, DataProtectionScope.LocalMachine))
             using (var same = new ProtectedByteArray((byte[])KeyBytes.Clone(), new byte[] { 1 }, DataProtectionScope.LocalMachine))
@@ -45,6 +47,11 @@ namespace Torritix.Remediation.DBKeyManagement.Tests
                 Assert.Equal(KeyBytes, decrypted.Data);
                 Assert.True(protectedBytes.Equals(same));
                 Assert.False(protectedBytes.Equals(otherEntropy));
+
+                // Serializing must not write out the plaintext.
+                var stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, protectedBytes);
+                Assert.DoesNotContain(BitConverter.ToString(KeyBytes), BitConverter.ToString(stream.ToArray()));
             }
         }
 

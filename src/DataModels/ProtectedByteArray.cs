@@ -21,7 +21,6 @@ namespace Torritix.Remediation.DBKeyManagement.DataModels
         /// <param name="unencryptedData">unencrypted data to be protected</param>
         public ProtectedByteArray(byte[] unencryptedData) : this(unencryptedData, null, DataProtectionScope.LocalMachine)
         {
-            UnencryptedData = unencryptedData;
         }
 
         /// <summary>
@@ -37,7 +36,6 @@ namespace Torritix.Remediation.DBKeyManagement.DataModels
                 throw new ArgumentNullException(nameof(unencryptedData));
             }
 
-            UnencryptedData = unencryptedData;
             _entropy = entropy;
             _scope = scope;
 
@@ -60,18 +58,16 @@ namespace Torritix.Remediation.DBKeyManagement.DataModels
         #region Equality
 
         /// <summary>
-        /// Generates a hash code of the protected value, which is the hashcode of the
-        /// array instance that was passed in for protection.
+        /// Generates a hash code from the protection scope, which equal instances share; the
+        /// plaintext is not kept to hash.
         ///
         /// We must explicitly override this method when overriding Equals
         /// to avoid warning CS0659.
         /// </summary>
-        /// <returns>hash code of the unencrypted data array</returns>
+        /// <returns>hash code of the protection scope</returns>
         public override int GetHashCode()
         {
-            // Based on the reference to the original array, so two equal instances made from
-            // different arrays can hash differently.
-            return UnencryptedData.GetHashCode();
+            return _scope.GetHashCode();
         }
 
         /// <summary>
@@ -173,8 +169,6 @@ namespace Torritix.Remediation.DBKeyManagement.DataModels
         private byte[] _encryptedData;
 
         private byte[] _entropy;
-
-        private readonly byte[] UnencryptedData;
 
         // Scope for DPAPI protection.
         private DataProtectionScope _scope;

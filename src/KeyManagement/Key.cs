@@ -23,8 +23,8 @@ namespace Torritix.Remediation.DBKeyManagement.KeyManagement
 
         public static Key CreateKey(string keyId, EncryptionType type, ICryptoProvider cryptoProvider, int keyLengthInBytes)
         {
-            // Aes256Bytes is static, so this length is shared by every Key; the value set by the
-            // most recent CreateKey call is what GenerateKey reads.
+            // Aes256Bytes is static per thread, so the value set by this thread's most recent
+            // CreateKey call is what GenerateKey reads.
             Aes256Bytes = keyLengthInBytes;
             return new Key(keyId, type, cryptoProvider);
         }
@@ -276,6 +276,7 @@ namespace Torritix.Remediation.DBKeyManagement.KeyManagement
         private DataContractJsonSerializer _serializer = new DataContractJsonSerializer(typeof(KeyData));
         private KeyData _keyData = new KeyData();
         private ProtectedByteArray _rawKey = null;
+        [ThreadStatic]
         private static int Aes256Bytes;
         private bool disposedValue;
 

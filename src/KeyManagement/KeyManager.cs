@@ -166,6 +166,10 @@ namespace Torritix.Remediation.DBKeyManagement.KeyManagement
             {
                 throw new KeyLoadException(keyId, ex);
             }
+            finally
+            {
+                protector.Dispose();
+            }
 
             return key;
         }

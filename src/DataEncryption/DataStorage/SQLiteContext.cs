@@ -51,8 +51,16 @@ namespace Torritix.Remediation.DBKeyManagement.DataEncryption.DataStorage
             OnOpenAction = onOpenAction;
             SqliteConnection connection = new SqliteConnection(connectionString);
             // The connection is built from the string and handed to Initialize, which runs the
-            // open action.
-            Initialize(connection);
+            // open action; if that throws, the connection and lock are released before rethrowing.
+            try
+            {
+                Initialize(connection);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         
