@@ -40,8 +40,7 @@ namespace Torritix.Remediation.DBKeyManagement.DataModels
             _scope = scope;
 
             // Clone the bytes
-            int length = unencryptedData.Length;
-            _encryptedData = new byte[length];
+            _encryptedData = new byte[unencryptedData.Length];
             unsafe
             {
                 fixed (byte* inbytes = unencryptedData)

@@ -90,8 +90,7 @@ namespace Torritix.Remediation.DBKeyManagement.KeyManagement
         {
             get
             {
-                PinnedArray<byte> decryptedKey = _rawKey?.ToDecryptedBytes();
-                return decryptedKey;
+                return _rawKey?.ToDecryptedBytes();
             }
         }
 
